@@ -1,0 +1,6 @@
+using System.Windows.Forms;
+
+namespace DirXModule
+{
+    public delegate void RenderEventHandler();
+}
