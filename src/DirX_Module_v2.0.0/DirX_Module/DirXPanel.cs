@@ -54,7 +54,7 @@ namespace DirXModule
       
    public DirXPanel(int antial, string uresp_dir)
    {
-
+      InitializeComponent();
       this.antial = antial;
       presentParameters = CreatePresentParameters(antial);
       device = new Device(
@@ -116,7 +116,7 @@ namespace DirXModule
             else
             {
                 start_disp.td.Add(new DirXObjects.TextData(device, "", Width / 2, Height - 130, new Font("Verdana", 45, FontStyle.Bold), Color.FromArgb(70, 60, 140)));
-                Image im1 = Image.FromFile(string.Format(scn.ascen.dir + "images\\logo{0:00}.png", logo_id));
+                Image im1 = Image.FromFile(string.Format(scn.ascen.dir + "images\\logo{0:00}.png", logo_id).Replace('\\', System.IO.Path.DirectorySeparatorChar));
                 logo_range = (int)((double)400 / im1.Height * im1.Width / 2) + 20;
                 im1.Dispose();
                 start_disp.dr.Add(new DirXObjects.DisplayRectangle(device, Width / 2 - logo_range,Height- 460, Width/2+ logo_range, Height - 60, 0.30f, string.Format(scn.ascen.dir + "images\\logo{0:00}.png", logo_id)));

@@ -1,0 +1,49 @@
+using System.Drawing;
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
+
+namespace DirXObjects
+{
+    public class BarData
+    {
+        public int x, y, w, h;
+        public int filled;
+        public Color bar_c = Color.FromArgb(20, 200, 0);
+        public bool visible = true;
+        private VertexBuffer back, bar;
+        private Device device;
+
+        public BarData(Device device, int x, int y, int w, int h)
+        {
+            this.device = device;
+            this.x = x; this.y = y; this.w = w; this.h = h;
+            back = DisplayRectangle.Quad(device, x, y, x + w, y + h, 0.3f, Color.Black);
+            Update(0, 0);
+        }
+
+        // the filled part is val/max of the width
+        public void Update(float val, float max)
+        {
+            filled = max > 0 ? (int)(w * System.Math.Max(0, System.Math.Min(val, max)) / max) : 0;
+            bar = DisplayRectangle.Quad(device, x, y, x + filled, y + h, 0.2f, bar_c);
+        }
+
+        // places the bar centred above a point on the screen
+        public void Assign(Device device, Vector3 pos, int val, int max)
+        {
+            x = (int)pos.X - w / 2; y = (int)pos.Y - 20;
+            back = DisplayRectangle.Quad(device, x, y, x + w, y + h, 0.3f, Color.Black);
+            Update(val, max);
+        }
+
+        public void Draw(Device device)
+        {
+            device.VertexFormat = CustomVertex.TransformedColored.Format;
+            device.SetTexture(0, null);
+            device.SetStreamSource(0, back, 0);
+            device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
+            device.SetStreamSource(0, bar, 0);
+            device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RPGView
+{
+    public class DuelValues
+    {
+        public int health, health_max;
+    }
+}

@@ -1,0 +1,7 @@
+namespace RPGView
+{
+    public class MeshJoint
+    {
+        public int mast_joint;
+    }
+}

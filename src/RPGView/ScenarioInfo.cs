@@ -1,0 +1,9 @@
+namespace RPGView
+{
+    public class ScenarioInfo
+    {
+        public string dir = "";
+        public string gname = "";
+        public string gversion = "";
+    }
+}

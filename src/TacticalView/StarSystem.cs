@@ -1,0 +1,8 @@
+namespace TacticalView
+{
+    public class StarSystem
+    {
+        public float x, y;
+        public string name;
+    }
+}
