@@ -10,33 +10,37 @@ namespace DirXModule
         [STAThread]
         public static void Main(string[] args)
         {
-            string dir = args.Length > 0 ? args[0] : Path.Combine(Directory.GetCurrentDirectory(), "scenario");
-            RPGView.GameInfo scn = new RPGView.GameInfo();
-            scn.Load(dir);
-
             Form form = new Form();
             form.FormBorderStyle = FormBorderStyle.None;
             form.StartPosition = FormStartPosition.Manual;
             form.Bounds = Screen.PrimaryScreen.Bounds;
             form.WindowState = FormWindowState.Maximized;
-            form.KeyPreview = true;
-            form.Text = scn.ascen.gname;
-            DirXPanel panel = new DirXPanel(0, dir);
-            form.Controls.Add(panel);
-
+            DirXPanel panel = Start(form, args.Length > 0 ? args[0] : Path.Combine(Directory.GetCurrentDirectory(), "scenario"));
             Timer timer = new Timer();
             timer.Interval = 20;
             timer.Tick += delegate { panel.Tick(20); panel.Render(); };
+            form.Shown += delegate { timer.Start(); };
+            Application.Run(form);
+        }
+
+        // loads the scenario and puts its panel into the form; shown, the form opens the scene
+        public static DirXPanel Start(Form form, string dir)
+        {
+            RPGView.GameInfo scn = new RPGView.GameInfo();
+            scn.Load(dir);
+            form.Text = scn.ascen.gname;
+            form.KeyPreview = true;
+            DirXPanel panel = new DirXPanel(0, dir);
+            form.Controls.Add(panel);
             form.Shown += delegate
             {
                 panel.InitIntro(scn);
                 panel.InitScene();
                 panel.scene_mode = 1;
-                timer.Start();
             };
             form.KeyDown += delegate(object s, KeyEventArgs e) { KeyDown(panel, e.KeyCode); };
             form.KeyUp += delegate(object s, KeyEventArgs e) { if (e.KeyCode == Keys.ShiftKey) panel.shift_down = false; };
-            Application.Run(form);
+            return panel;
         }
 
         public static void KeyDown(DirXPanel panel, Keys key)

@@ -112,6 +112,13 @@ namespace Microsoft.DirectX.Direct3D
             back = new Bitmap(Math.Max(1, control.ClientSize.Width), Math.Max(1, control.ClientSize.Height));
         }
 
+        // a control with no area, or in a minimised window, can't be shown
+        bool NoArea()
+        {
+            Form form = control.FindForm();
+            return control.ClientSize.Width == 0 || control.ClientSize.Height == 0 || (form != null && form.WindowState == FormWindowState.Minimized);
+        }
+
         public Viewport Viewport
         {
             get { return new Viewport { Width = control.ClientSize.Width, Height = control.ClientSize.Height, MinZ = 0, MaxZ = 1 }; }
@@ -119,7 +126,7 @@ namespace Microsoft.DirectX.Direct3D
 
         public void Clear(ClearFlags flags, Color color, float z, int stencil)
         {
-            if (back.Size != control.ClientSize && control.ClientSize.Width > 0 && control.ClientSize.Height > 0) NewBackBuffer();
+            if (back.Size != control.ClientSize && !NoArea()) NewBackBuffer();
             if ((flags & ClearFlags.Target) != 0) using (Graphics g = Graphics.FromImage(back)) g.Clear(color);
         }
 
@@ -148,7 +155,7 @@ namespace Microsoft.DirectX.Direct3D
 
         public void Present()
         {
-            if (control.ClientSize.Width == 0 || control.ClientSize.Height == 0)
+            if (NoArea())
             {
                 if (!lost && DeviceLost != null) DeviceLost(this, EventArgs.Empty);
                 lost = true;
@@ -160,14 +167,14 @@ namespace Microsoft.DirectX.Direct3D
         public bool CheckCooperativeLevel(out int result)
         {
             if (!lost) result = (int)ResultCode.Success;
-            else if (control.ClientSize.Width == 0 || control.ClientSize.Height == 0) result = (int)ResultCode.DeviceLost;
+            else if (NoArea()) result = (int)ResultCode.DeviceLost;
             else result = (int)ResultCode.DeviceNotReset;
             return result == 0;
         }
 
         public void Reset(PresentParameters[] parameters)
         {
-            if (control.ClientSize.Width == 0 || control.ClientSize.Height == 0) throw new DeviceLostException();
+            if (NoArea()) throw new DeviceLostException();
             Parameters = parameters[0];
             lost = false;
             NewBackBuffer();

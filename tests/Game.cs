@@ -1,0 +1,49 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using DirXModule;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts the game as Program does, on a scenario folder the test writes.
+static class Game
+{
+    public const string Scene =
+        "time;0 1 8 30 \nlight;1 0 0 0 \nplayer;0 0 0 100 100 1 Arin;\n" +
+        "status;1 80 100 200 40 40 Health;\nstatus;1 60 100 40 120 220 Mana;\nstatus;1 90 100 220 200 40 Stamina;\n" +
+        "status;2 12 20 0 0 0 Strength;\nstatus;2 9 20 0 0 0 Wisdom;\nstatus;5 35 100 0 0 0 Gold;\n" +
+        "switch;1 1 a.bmp;\nswitch;0 0 b.bmp;\nobject;7 20 10 0 0 \n" +
+        "actor;0 30 0 0 0 20 20 -1 Keeper;\nactor;1 0 -30 0 0 10 10 -1 Chest;\n" +
+        "joint;0 0 -3 0 0 0 0 0 \njoint;0 0 -5 0 0 0 0 1 \njoint;0 0 -6.5 0 0 0 1 0 \n" +
+        "mesh;0 4 -1 0 -3 1 0 -3 -1 0 3 1 0 3 \nmesh;2 4 -0,5 0 0 0,5 0 0 -0,5 0 1 0,5 0 1 \n";
+
+    public static string Scenario(string script = "", string scene = Scene)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "scn" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(dir, "images"));
+        File.WriteAllText(Path.Combine(dir, "scenario.txt"), "name;Test Valley;\nversion;v1.2;\n" + script);
+        File.WriteAllText(Path.Combine(dir, "scene.txt"), scene);
+        new Bitmap(4, 4).Save(Path.Combine(dir, "images", "intro01.bmp"));
+        return dir;
+    }
+
+    public static DirXPanel Start(string dir, bool show = true)
+    {
+        Form form = new Form();
+        form.ClientSize = new Size(800, 600);
+        DirXPanel panel = Program.Start(form, dir);
+        if (show)
+        {
+            form.Show();
+            Application.DoEvents();
+        }
+        return panel;
+    }
+
+    public static void Ticks(DirXPanel panel, int n)
+    {
+        for (int i = 0; i < n; i++) { panel.Tick(20); panel.Render(); }
+    }
+}
