@@ -13,7 +13,7 @@ static class Game
     public const string Scene =
         "time;0 1 8 30 \nlight;1 0 0 0 \nplayer;0 0 0 100 100 1 Arin;\n" +
         "status;1 80 100 200 40 40 Health;\nstatus;1 60 100 40 120 220 Mana;\nstatus;1 90 100 220 200 40 Stamina;\n" +
-        "status;2 12 20 0 0 0 Strength;\nstatus;2 9 20 0 0 0 Wisdom;\nstatus;5 35 100 0 0 0 Gold;\n" +
+        "status;2 12 20 0 0 0 Strength;\nstatus;2 9,5 20 0 0 0 Wisdom;\nstatus;5 35 100 0 0 0 Gold;\n" +
         "switch;1 1 a.bmp;\nswitch;0 0 b.bmp;\nobject;7 20 10 0 0 \n" +
         "actor;0 30 0 0 0 20 20 -1 Keeper;\nactor;1 0 -30 0 0 10 10 -1 Chest;\n" +
         "joint;0 0 -3 0 0 0 0 0 \njoint;0 0 -5 0 0 0 0 1 \njoint;0 0 -6.5 0 0 0 1 0 \n" +
@@ -27,6 +27,14 @@ static class Game
         File.WriteAllText(Path.Combine(dir, "scene.txt"), scene);
         new Bitmap(4, 4).Save(Path.Combine(dir, "images", "intro01.bmp"));
         return dir;
+    }
+
+    // the sample scene with some of its lines changed
+    public static string SceneWith(params string[] pairs)
+    {
+        string scene = Scene;
+        for (int i = 0; i < pairs.Length; i += 2) scene = scene.Replace(pairs[i], pairs[i + 1]);
+        return scene;
     }
 
     public static DirXPanel Start(string dir, bool show = true)
