@@ -1,8 +1,10 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using DirXModule;
+using Microsoft.DirectX;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -47,6 +49,37 @@ static class Game
             form.Show();
             Application.DoEvents();
         }
+        return panel;
+    }
+
+    // the mouse as the window gets it: "Down", "Move", "Up" or "Wheel"
+    public static void Mouse(DirXPanel panel, string what, MouseButtons button, int x, int y, int delta = 0)
+    {
+        typeof(Control).GetMethod("OnMouse" + what, BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(panel, new object[] { new MouseEventArgs(button, 1, x, y, delta) });
+    }
+
+    public static void Click(DirXPanel panel, Point p)
+    {
+        Mouse(panel, "Down", MouseButtons.Left, p.X, p.Y);
+        Mouse(panel, "Up", MouseButtons.Left, p.X, p.Y);
+    }
+
+    // where a point of the world is on the panel
+    public static Point Screen(DirXPanel panel, Vector3 v)
+    {
+        v.Project(panel.device.Viewport, panel.device.Transform.Projection, panel.camera.ViewMatrix, Matrix.Identity);
+        return new Point((int)v.X, (int)v.Y);
+    }
+
+    // the camera from above, as after a right drag
+    public static DirXPanel StartLookingDown(string dir)
+    {
+        DirXPanel panel = Start(dir);
+        Mouse(panel, "Down", MouseButtons.Right, 400, 300);
+        Mouse(panel, "Move", MouseButtons.Right, 400, 150);
+        Mouse(panel, "Up", MouseButtons.Right, 400, 150);
+        Ticks(panel, 1);
         return panel;
     }
 
