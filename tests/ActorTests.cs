@@ -129,9 +129,9 @@ public class ActorTests
         Assert.Equal(-1, panel.scene.p.tip_showing);
         Assert.False(panel.scene.tip_disp.visible || panel.scene.com_disp.visible);
 
-        Game.Mouse(panel, "Move", MouseButtons.None, 600, 150);
+        Game.Mouse(panel, "Move", MouseButtons.None, 600, 270);
         Assert.Equal(new[] { 40, 120 }, panel.scene.it_disp.dr.Select(r => (int)r.color.R));
-        Game.Mouse(panel, "Down", MouseButtons.Left, 600, 150);
+        Game.Mouse(panel, "Down", MouseButtons.Left, 600, 270);
         Assert.Equal(new[] { "Shield" }, panel.scene.p.items);
         Assert.False(panel.scene.p.occupied == 1 || panel.scene.it_disp.visible);
     }

@@ -173,7 +173,7 @@ namespace RPGView
                     it_disp = new DirXDisplay(scn.auniv.dir);
                     foreach (string item in arg.Split(','))
                     {
-                        int y = 100 + it_disp.dr.Count * 35;
+                        int y = 220 + it_disp.dr.Count * 35;
                         it_disp.dr.Add(new DisplayRectangle(device, w - 350, y, w - 20, y + 30, 0.4f, ""));
                         it_disp.td.Add(new TextData(device, w - 340, y + 6, item));
                     }
