@@ -36,9 +36,10 @@ namespace RPGView
                 if (p[1].dval.health <= 0) { duel_phase = 1; p[0].phase = 15; }
                 else if (p[0].dval.health <= 0) { duel_phase = 1; p[0].phase = 16; p[0].timer = 2000; }
             }
-            else if (duel_phase == 2 || p[0].phase == 16)
+            else if (duel_phase == 2 || p[0].phase == 16)   // the defeat, or the decision, shows for its time
             {
-                if ((p[0].timer -= step) <= 0 && duel_phase == 1) duel_phase = 2;
+                p[0].timer -= step;
+                if (p[0].timer <= 0 && duel_phase == 1) duel_phase = 2;
             }
             last_l = l_mouse;
         }

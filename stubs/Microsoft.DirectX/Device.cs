@@ -38,8 +38,7 @@ namespace Microsoft.DirectX.Direct3D
         public Vector3 Direction, Position;
         public float Range, Attenuation1;
         public bool Enabled;
-        public int Updates;
-        public void Update() { Updates++; }
+        public void Update() { }
     }
 
     public class Lights
@@ -93,7 +92,6 @@ namespace Microsoft.DirectX.Direct3D
         public PresentParameters Parameters;
         public VertexBuffer StreamSource;
         public Texture Texture;
-        public int Primitives;
         public event EventHandler DeviceReset, DeviceLost;
         internal Bitmap back;
         Control control;
@@ -138,7 +136,6 @@ namespace Microsoft.DirectX.Direct3D
         // only screen-space (transformed) vertices are drawn, flat, into the back buffer
         public void DrawPrimitives(PrimitiveType type, int start, int count)
         {
-            Primitives += count;
             CustomVertex.TransformedColored[] v = StreamSource == null ? null : StreamSource.Data as CustomVertex.TransformedColored[];
             if (v == null) return;
             using (Graphics g = Graphics.FromImage(back))

@@ -5,7 +5,7 @@ namespace Microsoft.DirectX.Direct3D
 {
     public enum DeviceType { Hardware = 1 }
     [Flags] public enum CreateFlags { HardwareVertexProcessing = 0x40 }
-    public enum Format { Unknown = 0, X8R8G8B8 = 22, A8R8G8B8 = 21, R5G6B5 = 23, A2R10G10B10 = 35 }
+    public enum Format { X8R8G8B8 = 22, A8R8G8B8 = 21, R5G6B5 = 23, A2R10G10B10 = 35 }
     public enum DepthFormat { D24S8 = 75 }
     public enum SwapEffect { Discard = 1 }
     public enum MultiSampleType { None = 0, TwoSamples = 2, FourSamples = 4, EightSamples = 8 }
