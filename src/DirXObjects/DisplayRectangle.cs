@@ -31,6 +31,13 @@ namespace DirXObjects
             vb = Quad(device, x1, y1, x2, y2, z, color);
         }
 
+        // lit while the cursor is over it, dark else; the quad is rebuilt only when the colour changes
+        public void Highlight(Device device, bool over)
+        {
+            Color c = over ? Color.FromArgb(120, 110, 160) : Color.FromArgb(40, 36, 50);
+            if (c != color) SetColor(device, c.R, c.G, c.B);
+        }
+
         public static VertexBuffer Quad(Device device, float x1, float y1, float x2, float y2, float z, Color c)
         {
             VertexBuffer vb = new VertexBuffer(typeof(CustomVertex.TransformedColored), 4, device, Usage.WriteOnly, CustomVertex.TransformedColored.Format, Pool.Default);

@@ -38,8 +38,7 @@ namespace RPGView
             for (int i = 0; i < disp.dr.Count; i++)
             {
                 bool over = right && y > disp.dr[i].y1 && y < disp.dr[i].y2;
-                if (over) disp.dr[i].SetColor(scene.device, 120, 110, 160);
-                else disp.dr[i].SetColor(scene.device, 40, 36, 50);
+                disp.dr[i].Highlight(scene.device, over);
                 if (over && click && i == 0) restart = true;
                 if (over && click && i == 1)
                 {

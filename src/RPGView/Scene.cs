@@ -268,8 +268,7 @@ namespace RPGView
             {
                 DisplayRectangle r = it_disp.dr[i];
                 bool over = x > r.x1 && y > r.y1 && x < r.x2 && y < r.y2;
-                if (over) r.SetColor(device, 120, 110, 160);
-                else r.SetColor(device, 40, 36, 50);
+                r.Highlight(device, over);
                 if (over && click)
                 {
                     p.items.Add(it_disp.td[i].text);
