@@ -139,15 +139,17 @@ public class ActorTests
     [Fact]
     public void CombatStrikesDownTheFighterAndEndsWhenNoneIsLeft()
     {
-        DirXPanel panel = Game.StartLookingDown(Game.Scenario("script;Keeper;combat;;\n"));
+        DirXPanel panel = Game.StartLookingDown(Game.Scenario("script;Keeper;combat;;\n", Game.SceneWith("actor;0 30 0", "actor;0 6 0")));
         panel.scene.RunScripts("Keeper", 0);
         Game.Ticks(panel, 1);
-        Point keeper = Game.Screen(panel, new Vector3(30, 0, -3));
-        Game.Click(panel, keeper);
+        Point keeper = Game.Screen(panel, new Vector3(6, 0, -3));
+        Game.Click(panel, keeper, 5);
         Assert.Equal(10, panel.scene.ac[0].cai.hp);
         Assert.True(panel.scene.p.in_combat);
-        Game.Click(panel, keeper);
+        Game.Click(panel, keeper, 5);
         Assert.Equal(new[] { 0, 3, 0 }, new[] { panel.scene.ac[0].cai.hp, panel.scene.ac[0].cai.state, panel.scene.ac[0].occupied });
+        Assert.False(panel.scene.p.in_combat);
+        Game.Click(panel, Game.Screen(panel, new Vector3(6, 0, -3)), 5);
         Assert.False(panel.scene.p.in_combat);
     }
 

@@ -59,10 +59,14 @@ static class Game
             .Invoke(panel, new object[] { new MouseEventArgs(button, 1, x, y, delta) });
     }
 
-    public static void Click(DirXPanel panel, Point p)
+    // held over some ticks as a user's click is; the panel's tick reads the cursor meanwhile
+    public static void Click(DirXPanel panel, Point p, int held = 0)
     {
+        Cursor.Position = p;
         Mouse(panel, "Down", MouseButtons.Left, p.X, p.Y);
+        Ticks(panel, held);
         Mouse(panel, "Up", MouseButtons.Left, p.X, p.Y);
+        Ticks(panel, held);
     }
 
     // where a point of the world is on the panel

@@ -166,6 +166,7 @@ namespace RPGView
                     p.show_port = actor;
                     break;
                 case "combat":
+                    if (ac[actor].cai.state == 3) break;    // a downed actor fights no more
                     p.in_combat = true;
                     ac[actor].occupied = 2;
                     break;
