@@ -38,12 +38,8 @@ namespace DirXObjects
 
         public void Draw(Device device)
         {
-            device.VertexFormat = CustomVertex.TransformedColored.Format;
-            device.SetTexture(0, null);
-            device.SetStreamSource(0, back, 0);
-            device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
-            device.SetStreamSource(0, bar, 0);
-            device.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
+            DisplayRectangle.Draw(device, back, null);
+            DisplayRectangle.Draw(device, bar, null);
         }
     }
 }

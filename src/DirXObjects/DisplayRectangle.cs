@@ -49,6 +49,12 @@ namespace DirXObjects
 
         public void Draw(Device device)
         {
+            Draw(device, vb, texture);
+        }
+
+        // draws a quad made by Quad
+        public static void Draw(Device device, VertexBuffer vb, Texture texture)
+        {
             device.VertexFormat = CustomVertex.TransformedColored.Format;
             device.SetTexture(0, texture);
             device.SetStreamSource(0, vb, 0);
