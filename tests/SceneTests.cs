@@ -2,6 +2,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using DirXModule;
+using Microsoft.DirectX.Direct3D;
 using Xunit;
 
 public class SceneTests
@@ -24,6 +25,12 @@ public class SceneTests
         Assert.Null(panel.tscene);
         Assert.Null(panel.mscene);
         Assert.NotNull(Game.Start(Game.Scenario("script;init;tscene;;\n")).mscene);
+
+        // a file may end right after its last string, integer or float
+        panel = Game.Start(Game.Scenario("script;init;say;Hi", Game.Scene + "joint;0 0 -8 0 0 0 2 1"));
+        Assert.Equal(new[] { "Hi", "True" }, new[] { panel.scn.astart.lines[0][2], panel.scene.p.mod.jo[3].censored.ToString() });
+        panel = Game.Start(Game.Scenario("", Game.Scene.TrimEnd()));
+        Assert.Equal(1.0f, ((CustomVertex.PositionColored)panel.scene.p.mod.dm[1].vb.Data.GetValue(3)).Position.Z);
     }
 
     [Fact]

@@ -29,12 +29,12 @@ namespace DirXModule
         //читає число
         public float ReadFNumber(StreamReader rfile)
         {
-            char ch = Convert.ToChar(rfile.Read());
+            int ch = rfile.Read();
             string number = "";
-            while (ch != float_separator && ch != '\r' && ch != '\n')
+            while (ch != -1 && ch != float_separator && ch != '\r' && ch != '\n')
             {
-                number += string.Format("{0}", ch);
-                ch = Convert.ToChar(rfile.Read());                
+                number += string.Format("{0}", (char)ch);
+                ch = rfile.Read();                
             }
             number = number.Replace('.',','); 
             return float.Parse(number, culture);
@@ -42,12 +42,12 @@ namespace DirXModule
         //читає число
         public int ReadINumber(StreamReader rfile)
         {
-            char ch = Convert.ToChar(rfile.Read());
+            int ch = rfile.Read();
             string number = "";
-            while (ch != int_separator && ch != '\r' && ch != '\n')
+            while (ch != -1 && ch != int_separator && ch != '\r' && ch != '\n')
             {
-                number += string.Format("{0}", ch);
-                ch = Convert.ToChar(rfile.Read());                
+                number += string.Format("{0}", (char)ch);
+                ch = rfile.Read();                
             }
             number = number.Replace('.', ',');
             return int.Parse(number, culture);
@@ -55,12 +55,12 @@ namespace DirXModule
         //читає рядок
         public string ReadString(StreamReader rfile)
         {
-            char ch = Convert.ToChar(rfile.Read());
+            int ch = rfile.Read();
             string scanner = "";
-            while (ch != string_separator && ch != '\r' && ch !='\n')
+            while (ch != -1 && ch != string_separator && ch != '\r' && ch !='\n')
             {
-                scanner += string.Format("{0}", ch);
-                ch = Convert.ToChar(rfile.Read());                
+                scanner += string.Format("{0}", (char)ch);
+                ch = rfile.Read();                
             }
             return scanner;
         }
