@@ -20,6 +20,11 @@ namespace DirXModule
         public Microsoft.DirectX.Vector3 upDirection;
 
         /// <summary>
+        /// Backup up direction.
+        /// </summary>
+        private Microsoft.DirectX.Vector3 bu_upDirection;
+
+        /// <summary>
         /// Point that the camera is looking at.
         /// </summary>
         private Microsoft.DirectX.Vector3 target;
@@ -178,7 +183,8 @@ namespace DirXModule
             point_on_plane.X = 0;
             // calculo o z no plano
 
-            point_on_plane.Z = (plane_equation.W - plane_equation.X * point_on_plane.X - plane_equation.Y * point_on_plane.Y)/plane_equation.Z;
+            if (plane_equation.Z == 0) point_on_plane = upDirection; // a level view: the plane stands upright
+            else point_on_plane.Z = (-plane_equation.W - plane_equation.X * point_on_plane.X - plane_equation.Y * point_on_plane.Y)/plane_equation.Z;
 
 
             // normalizo o vetor
@@ -259,6 +265,7 @@ namespace DirXModule
         {
             this.bu_position = this.position;
             this.bu_target = this.target;
+            this.bu_upDirection = this.upDirection;
             this.bu_angleX = this.angleX;
             this.bu_angleY = this.angleY;
             this.bu_distance = this.distance;
@@ -272,6 +279,7 @@ namespace DirXModule
         {
             this.position = this.bu_position;
             this.target = this.bu_target;
+            this.upDirection = this.bu_upDirection;
             this.angleX = this.bu_angleX;
             this.angleY = this.bu_angleY;
             this.distance = this.bu_distance;
