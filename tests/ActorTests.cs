@@ -34,7 +34,8 @@ public class ActorTests
     public void GroundClickWalksThePlayerFacingTheWayAndTheCameraFollows()
     {
         DirXPanel panel = Game.StartLookingDown(Game.Scenario());
-        Game.Click(panel, Game.Screen(panel, new Vector3(0, 20, 0)));
+        panel.FindForm().Location = new Point(120, 90);   // away from the screen corner; held, the click is read off the cursor
+        Game.Click(panel, Game.Screen(panel, new Vector3(0, 20, 0)), 1);
         Game.Ticks(panel, 10);
         Assert.Equal(Math.PI / 2, panel.scene.p.amc.Rot.Z, 1);
         Game.Ticks(panel, 60);

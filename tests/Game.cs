@@ -62,7 +62,7 @@ static class Game
     // held over some ticks as a user's click is; the panel's tick reads the cursor meanwhile
     public static void Click(DirXPanel panel, Point p, int held = 0)
     {
-        Cursor.Position = p;
+        Cursor.Position = panel.PointToScreen(p);
         Mouse(panel, "Down", MouseButtons.Left, p.X, p.Y);
         Ticks(panel, held);
         Mouse(panel, "Up", MouseButtons.Left, p.X, p.Y);

@@ -331,7 +331,7 @@ namespace DirXModule
             ManageFloatingMessages(step);
             ManageDisplays();
             scene.p.l_mouse = l_mouse;
-            if (scene_mode == 1 && l_mouse && scene.p.amc.ac_targ==-1 && !global_mode) SceneClicked(Cursor.Position.X, Cursor.Position.Y);
+            if (scene_mode == 1 && l_mouse && scene.p.amc.ac_targ==-1 && !global_mode) SceneClicked(PointToClient(Cursor.Position).X, PointToClient(Cursor.Position).Y);
             if(scene.p.im.Count>0 && scene.p.im[0].type==5)
             {
                 scene_mode = scene.p.im[0].ind;
