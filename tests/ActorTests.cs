@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using DirXModule;
 using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
 using Xunit;
 
 public class ActorTests
@@ -173,6 +174,8 @@ public class ActorTests
         Game.Ticks(panel, 1);
         Assert.Equal(new[] { true, false }, panel.scene.p.mod.dm.Select(m => m.force_visible));
         Assert.Equal(new Vector3(0.6f, 0, -7.7f), panel.camera.Position);
+        var box = ((CustomVertex.TransformedColored[])panel.bars.Data).Skip(4).ToArray();   // the player's censor box, by the eye
+        Assert.Equal(300, box[0].Position.X - box[2].Position.X, 1);
         Game.Mouse(panel, "Down", MouseButtons.Right, 400, 300);
         Game.Mouse(panel, "Move", MouseButtons.Right, 150, 300);
         Assert.Equal(1.0f, panel.view_z);

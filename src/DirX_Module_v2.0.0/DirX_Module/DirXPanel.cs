@@ -1350,6 +1350,8 @@ namespace DirXModule
                 {
                     vv = scene.p.mod.cenz_pos[j];
                     rr = (vv - camera.position).Length();
+                    if (rr > 100) rr = 100;
+                    if (rr < 10) rr = 10;
                     vv.Project(device.Viewport, device.Transform.Projection, camera.ViewMatrix, Matrix.Identity);
                     xx = 15.0f / ((rr - 10.0f) / 90.0f + 0.1f);
                     yy = 15.0f / ((rr - 10.0f) / 90.0f + 0.1f);
