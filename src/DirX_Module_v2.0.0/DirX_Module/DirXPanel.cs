@@ -564,7 +564,7 @@ namespace DirXModule
             {
                 scene.fade_timer--;
                 if (scene.fade_timer > 25) al_r = 255 - 9 * (50 - scene.fade_timer);
-                if (scene.fade_timer < 25) al_r = 5 + 9 * (25 - scene.fade_timer);
+                if (scene.fade_timer <= 25) al_r = 5 + 9 * (25 - scene.fade_timer);
                 device.Lights[0].Diffuse = Color.FromArgb(al_r, al_r, al_r);
                 device.Lights[0].Specular = device.Lights[0].Diffuse;
                 device.RenderState.Ambient = device.Lights[0].Diffuse;
@@ -1391,10 +1391,10 @@ namespace DirXModule
             {
                 for (int i = 0; i < scene.p.mod.dm.Count; i++)
                 {
+                    scene.p.mod.dm[i].force_visible = true;
                     for (int j = 0; j < scene.p.mod.dm[i].mj.Count; j++)
                         if (scene.p.mod.dm[i].mj[j].mast_joint == 2 || scene.p.mod.jo[scene.p.mod.dm[i].mj[j].mast_joint].master_joint == 2)
                             scene.p.mod.dm[i].force_visible = false;
-                        else scene.p.mod.dm[i].force_visible = true;
                 }
             }
             if (top_view) 
