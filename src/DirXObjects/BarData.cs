@@ -25,6 +25,7 @@ namespace DirXObjects
         public void Update(float val, float max)
         {
             filled = max > 0 ? (int)(w * System.Math.Max(0, System.Math.Min(val, max)) / max) : 0;
+            if (bar != null) bar.Dispose();
             bar = DisplayRectangle.Quad(device, x, y, x + filled, y + h, 0.2f, bar_c);
         }
 
@@ -32,6 +33,7 @@ namespace DirXObjects
         public void Assign(Device device, Vector3 pos, int val, int max)
         {
             x = (int)pos.X - w / 2; y = (int)pos.Y - 20;
+            back.Dispose();
             back = DisplayRectangle.Quad(device, x, y, x + w, y + h, 0.3f, Color.Black);
             Update(val, max);
         }

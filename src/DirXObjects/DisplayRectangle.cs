@@ -28,6 +28,7 @@ namespace DirXObjects
         public void SetColor(Device device, int r, int g, int b)
         {
             color = Color.FromArgb(r, g, b);
+            if (vb != null) vb.Dispose();
             vb = Quad(device, x1, y1, x2, y2, z, color);
         }
 

@@ -61,6 +61,7 @@ namespace Microsoft.DirectX.Direct3D
         Device device;
         System.Drawing.Font font;
         public Font(Device device, System.Drawing.Font font) { this.device = device; this.font = font; }
+        public void Dispose() { }
 
         public void DrawText(Sprite sprite, string text, Rectangle rect, DrawTextFormat format, Color color)
         {

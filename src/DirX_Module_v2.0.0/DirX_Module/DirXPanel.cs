@@ -86,6 +86,7 @@ namespace DirXModule
         {
             int ind;
             int logo_range = 0;
+            Font name_font = new Font("Verdana", 45, FontStyle.Bold); // measures the name
             this.scn = scn;
             start_disp = new DirXObjects.DirXDisplay(scn.auniv.dir);
             menu_disp = new DirXObjects.DirXDisplay(scn.auniv.dir);
@@ -112,7 +113,7 @@ namespace DirXModule
 
             start_disp.td.Add(new DirXObjects.TextData(device,"Loading: 0%         ", Width/2-55, Height-50, new Font("Verdana", 12, FontStyle.Bold), Color.FromArgb(70, 60, 140)));                                                                         
             if(logo_id==-1)
-                start_disp.td.Add(new DirXObjects.TextData(device, scn.ascen.gname, Width / 2 - TextRenderer.MeasureText(scn.ascen.gname, new Font("Verdana", 45, FontStyle.Bold)).Width/2, Height - 130, new Font("Verdana", 45, FontStyle.Bold), Color.FromArgb(70, 60, 140)));
+                start_disp.td.Add(new DirXObjects.TextData(device, scn.ascen.gname, Width / 2 - TextRenderer.MeasureText(scn.ascen.gname, name_font).Width/2, Height - 130, new Font("Verdana", 45, FontStyle.Bold), Color.FromArgb(70, 60, 140)));
             else
             {
                 start_disp.td.Add(new DirXObjects.TextData(device, "", Width / 2, Height - 130, new Font("Verdana", 45, FontStyle.Bold), Color.FromArgb(70, 60, 140)));
@@ -122,7 +123,7 @@ namespace DirXModule
                 start_disp.dr.Add(new DirXObjects.DisplayRectangle(device, Width / 2 - logo_range,Height- 460, Width/2+ logo_range, Height - 60, 0.30f, string.Format(scn.ascen.dir + "images\\logo{0:00}.png", logo_id)));
             }
             if(logo_id==-1)
-                start_disp.td.Add(new DirXObjects.TextData(device,scn.ascen.gversion, Width / 2 + TextRenderer.MeasureText(scn.ascen.gname, new Font("Verdana", 45, FontStyle.Bold)).Width / 2 - 10, Height - 82,new Font("Verdana", 12, FontStyle.Bold), Color.FromArgb(70, 60, 140)));
+                start_disp.td.Add(new DirXObjects.TextData(device,scn.ascen.gversion, Width / 2 + TextRenderer.MeasureText(scn.ascen.gname, name_font).Width / 2 - 10, Height - 82,new Font("Verdana", 12, FontStyle.Bold), Color.FromArgb(70, 60, 140)));
             else
                 start_disp.td.Add(new DirXObjects.TextData(device,scn.ascen.gversion, Width / 2 + logo_range+30, Height - 90,new Font("Verdana", 12, FontStyle.Bold), Color.FromArgb(70, 60, 140)));
 
@@ -130,6 +131,7 @@ namespace DirXModule
             start_disp.td.Add(new DirXObjects.TextData(device, "                     ", Width - 200,Height-100,new Font("Verdana", 12, FontStyle.Bold), Color.FromArgb(20, 70, 200)));
             start_disp.td.Add(new DirXObjects.TextData(device,"                     ", Width - 200,Height-80,new Font("Verdana", 12, FontStyle.Bold), Color.FromArgb(20, 70, 200)));
             start_disp.td.Add(new DirXObjects.TextData(device,"                     ", Width - 200,Height-60,new Font("Verdana", 12, FontStyle.Bold), Color.FromArgb(20, 70, 200)));
+            name_font.Dispose();
             Render();
         } // Init Intro
 
@@ -192,6 +194,7 @@ namespace DirXModule
 
             deviceLost = false;
             SetupLights(device);
+            if (frameRateD3DFont != null) { frameRateD3DFont.Dispose(); frameRateWinFont.Dispose(); }
             frameRateWinFont = new Font(FontFamily.GenericSerif, 10);
             frameRateD3DFont = new Microsoft.DirectX.Direct3D.Font(device,frameRateWinFont);
 
@@ -1466,6 +1469,7 @@ namespace DirXModule
 
            currentProcess = System.Diagnostics.Process.GetCurrentProcess();
            totalBytesOfMemoryUsed = currentProcess.WorkingSet64;
+           currentProcess.Dispose();
            displaytext = "Memory: " + (totalBytesOfMemoryUsed / 1000000).ToString() + "M; fps: " + _fps.ToString();
 
 
