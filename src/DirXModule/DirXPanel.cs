@@ -118,7 +118,7 @@ namespace DirXModule
             {
                 start_disp.td.Add(new DirXObjects.TextData(device, "", Width / 2, Height - 130, new Font("Verdana", 45, FontStyle.Bold), Color.FromArgb(70, 60, 140)));
                 Image im1 = Image.FromFile(string.Format(scn.ascen.dir + "images\\logo{0:00}.png", logo_id).Replace('\\', System.IO.Path.DirectorySeparatorChar));
-                logo_range = (int)((double)400 / im1.Height * im1.Width / 2) + 20;
+                logo_range = (int)(400.0 / im1.Height * im1.Width / 2) + 20;
                 im1.Dispose();
                 start_disp.dr.Add(new DirXObjects.DisplayRectangle(device, Width / 2 - logo_range,Height- 460, Width/2+ logo_range, Height - 60, 0.30f, string.Format(scn.ascen.dir + "images\\logo{0:00}.png", logo_id)));
             }
@@ -634,9 +634,9 @@ namespace DirXModule
                             al_r = 135; al_g = 123; al_b = 135;
                             if (scene.time.h == 18)
                             {
-                                al_r = (int)(255 - scene.time.m * 2);
+                                al_r = 255 - scene.time.m * 2;
                                 al_g = (int)(255 - scene.time.m * 2.2);
-                                al_b = (int)(255 - scene.time.m * 2);
+                                al_b = 255 - scene.time.m * 2;
                             }
                         }
                         if (scene.time.p == 3 && scene.so.lighting == 4)
@@ -903,9 +903,9 @@ namespace DirXModule
                 {
                     if (sp.Act_SD.end_cam_on && camera.interpolate && !camera.inter_canceled)
                     {
-                        vv = sp.acam_pos_start + ((float)spot_timer / 100.0f) * (sp.acam_pos_end - sp.acam_pos_start);
+                        vv = sp.acam_pos_start + (spot_timer / 100.0f) * (sp.acam_pos_end - sp.acam_pos_start);
                         camera.SetPolarPosition(vv);
-                        vv = (sp.acam_targ_start + ((float)spot_timer / 100.0f) * (sp.acam_targ_end - sp.acam_targ_start));
+                        vv = (sp.acam_targ_start + (spot_timer / 100.0f) * (sp.acam_targ_end - sp.acam_targ_start));
                         camera.SetTarget(vv);
                         SetCameraPosition(true);
                     }
@@ -1011,8 +1011,8 @@ namespace DirXModule
                   {
                       if (top_view)
                       {
-                          camera.angleX -= ((float)e.X - previousPoint.X) / 100.0f;
-                          camera.angleY -= ((float)e.Y - previousPoint.Y) / 100.0f;
+                          camera.angleX -= (e.X - previousPoint.X) / 100.0f;
+                          camera.angleY -= (e.Y - previousPoint.Y) / 100.0f;
                           if (camera.angleY > 6.2f) camera.angleY = 6.2f;
                           if (camera.angleY < 4.8) camera.angleY = 4.8f;
                           camera.inter_canceled = true;
@@ -1021,15 +1021,15 @@ namespace DirXModule
                       else
                       {
 
-                          view_z -= ((float)e.X - previousPoint.X) / 250.0f;
-                          view_y -= ((float)e.Y - previousPoint.Y) / 250.0f;
+                          view_z -= (e.X - previousPoint.X) / 250.0f;
+                          view_y -= (e.Y - previousPoint.Y) / 250.0f;
                       }
                       Render();
                   }
 
                   if (e.Button == MouseButtons.Left && scene_mode == 1)
                   {
-                      bool on_map = SceneClicked(e.X, e.Y);
+                      SceneClicked(e.X, e.Y);
                       l_mouse = true;
                   }
 
@@ -1267,7 +1267,7 @@ namespace DirXModule
                     vv.TransformCoordinate(scene.p.mod.JointPos(2)* Matrix.RotationZ(scene.p.amc.Rot.Z) * Matrix.Translation(scene.p.amc.Trans + new Vector3(0, 0, -2)));
                     vv.Project(device.Viewport, device.Transform.Projection, camera.ViewMatrix, Matrix.Identity);
                     x1 = vv.X - 25; x2 = vv.X + 25; y1 = vv.Y + 0;
-                    xt = x1 + ((float)scene.p.cai.HP / (float)scene.p.cai.hp_max) * (x2 - x1);
+                    xt = x1 + ((float)scene.p.cai.HP / scene.p.cai.hp_max) * (x2 - x1);
                     for (int j = 0; j < 4; j++)
                     {
                         c1 = System.Drawing.Color.FromArgb(20, 200, 00);
